@@ -48,9 +48,9 @@ namespace crm_sdk_message_generator.Tests
         {
             var program = new Program();
 
-            var sendEmail = (string)await program.GetXmlForRequestAsync("SendEmailRequest");
-            Assert.Contains("<b:key>IssueSend</b:key>", sendEmail);
-            Assert.DoesNotContain("TrackingToken", sendEmail);
+            var sendFromTemplate = (string)await program.GetXmlForRequestAsync("SendEmailFromTemplateRequest");
+            Assert.Matches(@"<b:key>Target</b:key>\s*<b:value i:type=""a:Entity"">", sendFromTemplate);
+            Assert.Matches(@"<b:key>RegardingType</b:key>\s*<b:value i:nil=""true"" />", sendFromTemplate);
 
             // Activator cannot build an array, so MemberIds stays null and the XML is still written.
             var addMembers = (string)await program.GetXmlForRequestAsync("AddMembersTeamRequest");
