@@ -19,8 +19,8 @@ namespace crm_sdk_message_generator
         static void Main(string[] args)
         {
             // Expects one argument naming the request type, for example AssignRequest.
-            var requestName = GetXmlForRequest(args[0]);
-            Console.WriteLine(requestName);
+            var xml = GetXmlForRequest(args[0]);
+            Console.WriteLine(xml);
         }
 
         public async Task<object> GetSdkMessagesAsync(object dummyparam)
