@@ -25,10 +25,7 @@ namespace crm_sdk_message_generator
 
         public async Task<object> GetSdkMessagesAsync(object dummyparam)
         {
-            object methodResult;
-            var internalResult = GetSdkMessagesAsyncInternal();
-            object functionReturnValue = await internalResult;
-            methodResult = functionReturnValue;
+            object methodResult = await GetSdkMessagesAsyncInternal();
             return methodResult;
         }
 
@@ -49,10 +46,7 @@ namespace crm_sdk_message_generator
 
         public async Task<object> GetXmlForRequestAsync(object request)
         {
-            object methodResult;
-            var internalResult = GetXmlForRequestAsyncInternal(request as string);
-            object functionReturnValue = await internalResult;
-            methodResult = functionReturnValue;
+            object methodResult = await GetXmlForRequestAsyncInternal(request as string);
             return methodResult;
         }
 
